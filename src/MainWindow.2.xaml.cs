@@ -158,6 +158,12 @@ namespace Zalsabex.RocketLaunch
             this._windowStateManager.Minimize();
         }
 
+        private void pinArea_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            this.IsPinned = !this.IsPinned;
+            e.Handled = true;
+        }
+
         private void mainBorder_Drag(object sender, MouseButtonEventArgs e)
         {
             if (e.ClickCount == 1)
