@@ -82,12 +82,17 @@ namespace Zalsabex.RocketLaunch.Data
 		}
 
 		private System.Windows.Media.Imaging.BitmapSource _imageSource;
+		private string _imageSourcePath;
+
+		[System.Runtime.InteropServices.DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
 
 		/// <summary>
 		/// On the first read with a non-empty Path, asks the system image list for the extra-large
-		/// icon of that path and converts it to a WPF bitmap. The result is kept in _imageSource
-		/// and returned on later reads. An empty Path yields null, which AmbilightConverter turns
-		/// into its default white brush.
+		/// icon of that path and converts it to a WPF bitmap, then releases the icon and the GDI
+		/// bitmap. The result is kept in _imageSource, with the Path it was read for in
+		/// _imageSourcePath, and returned on later reads until Path changes.
+		/// An empty Path yields null, which AmbilightConverter turns into its default white brush.
 		/// </summary>
 		public System.Windows.Media.Imaging.BitmapSource ImageSource
 		{
@@ -95,12 +100,24 @@ namespace Zalsabex.RocketLaunch.Data
 			{
 				if (!string.IsNullOrEmpty(this.Path))
 				{
-					if (this._imageSource == null)
+					if (this._imageSource == null || this._imageSourcePath != this.Path)
 					{
 						var iconProvider = new vbAccelerator.Components.ImageList.SysImageList(vbAccelerator.Components.ImageList.SysImageListSize.extraLargeIcons);
 						var iconIndex = iconProvider.IconIndex(this.Path);
-						var icon = iconProvider.Icon(iconIndex);
-						this._imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(icon.ToBitmap().GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+						using (var icon = iconProvider.Icon(iconIndex))
+						using (var bitmap = icon.ToBitmap())
+						{
+							var hBitmap = bitmap.GetHbitmap();
+							try
+							{
+								this._imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+							}
+							finally
+							{
+								DeleteObject(hBitmap);
+							}
+						}
+						this._imageSourcePath = this.Path;
 					}
 					return this._imageSource;
 				}
