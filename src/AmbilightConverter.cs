@@ -39,11 +39,11 @@ namespace Zalsabex.RocketLaunch
 
 
 			//Convert the value to a bitmap source that allows us to access to the pixel colors
-			int log32bpp = 4;
+			int bytesPerPixel = 4;
 
 			// Assumes 4 bytes per pixel, since (4 * 8 + 7) / 8 is 4; a 48 x 48 icon gives a stride
 			// of 192 and a 9216-byte buffer.
-			int stride = imageSource.PixelWidth * ((log32bpp * 8 + 7) / 8);
+			int stride = imageSource.PixelWidth * ((bytesPerPixel * 8 + 7) / 8);
 			byte[] pixelData = new byte[stride * imageSource.PixelHeight];
 			imageSource.CopyPixels(pixelData, stride, 0);
 
@@ -52,12 +52,12 @@ namespace Zalsabex.RocketLaunch
 			long sumG = 0;
 			long sumR = 0;
 			int ctr = 0;
-			for (int i = 0; i < pixelData.Length; i += log32bpp)
+			for (int i = 0; i < pixelData.Length; i += bytesPerPixel)
 			{
 				// Each 4-byte group is read as blue, green, red, alpha. Only pixels with alpha 255
 				// count, so transparent and half-transparent edges do not pull the average.
-				byte b = pixelData[i + 3];
-				if (b == byte.MaxValue)
+				byte alpha = pixelData[i + 3];
+				if (alpha == byte.MaxValue)
 				{
 					sumR += pixelData[i + 2];
 					sumG += pixelData[i + 1];

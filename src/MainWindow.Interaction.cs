@@ -43,7 +43,7 @@ namespace Zalsabex.RocketLaunch
 
         private MainViewModel model;
 
-        private bool _firsActivation = true;
+        private bool _firstActivation = true;
 
         private bool _isMovingPreview = false;
         private double _movePreviewStart = 0;
@@ -183,9 +183,9 @@ namespace Zalsabex.RocketLaunch
 
         private void Window_Activated(object sender, EventArgs e)
         {
-            if (this._firsActivation)
+            if (this._firstActivation)
             {
-                this._firsActivation = false;
+                this._firstActivation = false;
                 _windowStateManager.IsNotifyIconVisible = true;
                 _windowStateManager.Minimize();
             }
