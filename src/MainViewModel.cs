@@ -35,7 +35,7 @@ namespace Zalsabex.RocketLaunch
 			{
 				// Returns a new sorted array on every read, so the view only sees changes when
 				// LinkContainers is raised again.
-				return _context.LinkContainers.OrderBy(it => it.Index).ToArray(); ;
+				return _context.LinkContainers.OrderBy(it => it.Index).ToArray();
 			}
 		}
 

@@ -109,7 +109,7 @@ namespace Zalsabex.RocketLaunch
 
         private void tbRunCommand_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
                 this.Model.Run();
         }
 

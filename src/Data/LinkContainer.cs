@@ -82,47 +82,35 @@ namespace Zalsabex.RocketLaunch.Data
 		/// </summary>
 		public LinkContainer()
 		{
-			EventHandler<EntityChangingEventArgs<Link>> handler1 = null;
-			EventHandler<EntityChangingEventArgs<Link>> handler2 = null;
 			this.Links = new CompositeCollection<Link>();
-			CompositeCollection<Link> links = this.Links;
-			if (handler1 == null)
+			// Before each add, the new shortcut is placed last: with existing Index values 1,
+			// 2, 3 it gets 4, and in an empty group it gets 1.
+			this.Links.BeforeAdd += delegate(object s, EntityChangingEventArgs<Link> e)
 			{
-				// Before each add, the new shortcut is placed last: with existing Index values 1,
-				// 2, 3 it gets 4, and in an empty group it gets 1.
-				handler1 = delegate(object s, EntityChangingEventArgs<Link> e)
+				if (this.Links.Any())
 				{
-					if (this.Links.Any<Link>())
-					{
-						e.Entity.Index = this.Links.Max<Link>(it => it.Index) + 1;
-					}
-					else
-					{
-						e.Entity.Index = 1;
-					}
-				};
-			}
-			links.BeforeAdd += handler1;
-			CompositeCollection<Link> links1 = this.Links;
-			if (handler2 == null)
+					e.Entity.Index = this.Links.Max(it => it.Index) + 1;
+				}
+				else
+				{
+					e.Entity.Index = 1;
+				}
+			};
+			// Before each remove, the remaining shortcuts are renumbered from 1 in their
+			// current order, skipping the one being removed, so indexes 1, 2, 3 with 2 removed
+			// become 1, 2.
+			this.Links.BeforeRemove += delegate(object s, EntityChangingEventArgs<Link> e)
 			{
-				// Before each remove, the remaining shortcuts are renumbered from 1 in their
-				// current order, skipping the one being removed, so indexes 1, 2, 3 with 2 removed
-				// become 1, 2.
-				handler2 = delegate(object s, EntityChangingEventArgs<Link> e)
+				int index = 1;
+				foreach (Link link in from it in this.Links
+									  where it != e.Entity
+									  orderby it.Index
+									  select it)
 				{
-					int index = 1;
-					foreach (Link link in from it in this.Links
-										  where it != e.Entity
-										  orderby it.Index
-										  select it)
-					{
-						link.Index = index;
-						index++;
-					}
-				};
-			}
-			links1.BeforeRemove += handler2;
+					link.Index = index;
+					index++;
+				}
+			};
 		}
 
 		/// <summary>
