@@ -31,7 +31,7 @@ namespace Zalsabex.RocketLaunch
 			if (imageSource == null)
 				return _defaultBrush;
 
-			// 1. Add caching, since the calculation is too slow
+			// Cached, since the calculation is too slow
 			if (AmbilightConverter._cache.ContainsKey(value))
 			{
 				return AmbilightConverter._cache[value];
@@ -76,7 +76,7 @@ namespace Zalsabex.RocketLaunch
 
 				Color col = Color.FromRgb(avgR, avgG, avgB);
 
-				// 2. Color scaling
+				// Color scaling
 				ScaleToMax(ref col);
 
 				//And create a brush from that color
